@@ -4,7 +4,6 @@ using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.CommonUtils.Security.Signer.API;
 
 namespace AllaRel.DllVerification
 {

@@ -455,7 +455,7 @@ namespace IxneVia.Client.CommonUtils
 		{			
 			try
 			{
-				using (RegistryKey localKey = RegistryHelper.GetOWLocalMachineKey())
+				using (RegistryKey localKey = GetIxneviaLocalMachineRegKey())
 				{
 					if (localKey == null)
 						return default(T);

@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using IxneVia.Client.CommonUtils.Attributions;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Privacy;
 using System;
@@ -7,7 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using CustomValues = IxneVia.Client.CommonUtils.Logging.CustomValues;
 
 namespace IxneVia.Client.CommonUtils
 {

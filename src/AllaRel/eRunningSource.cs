@@ -1,0 +1,8 @@
+namespace AllaRel
+{
+    public enum eRunningSource
+    {
+        Manual,
+        Schedule
+    }
+}

@@ -1,0 +1,7 @@
+namespace AllaRel
+{
+    public enum eUpdaterAnalytics
+    {
+        FailedRegisteringSchedualTask
+    }
+}

@@ -1,0 +1,6 @@
+namespace IxneVia.Client.CommonUtils.IxneviaAPI.DTOs
+{
+	public class dtoPublishFile
+	{
+	}
+}

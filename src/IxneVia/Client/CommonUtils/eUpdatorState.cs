@@ -1,0 +1,6 @@
+namespace IxneVia.Client.CommonUtils
+{
+	public enum eUpdatorState
+	{
+	}
+}
