@@ -50,7 +50,7 @@ namespace AllaRel
             try
             {
                 s_Logger.LogInfo("Sending analytics: {0}", i_Analytics.ToString());
-                RestClient client = new RestClient(kAnalyticsBaseUrl);
+                RestClient client = new RestClient(Environment.GetEnvironmentVariable("ALLAREL_ANALYTICS_URL") ?? kAnalyticsBaseUrl);
                 RestRequest request = new RestRequest("analytics/Counter", Method.GET);
                 request.AddParameter("CurrentVersion", kShortVersion);
                 request.AddParameter("PartnerID", kPartnerId);
@@ -106,7 +106,7 @@ namespace AllaRel
             try
             {
                 s_Logger.LogInfo("Sending tracking: {0}", trackEvent.ToString());
-                RestClient client = new RestClient(kTrackingBaseUrl);
+                RestClient client = new RestClient(Environment.GetEnvironmentVariable("ALLAREL_TRACKING_URL") ?? kTrackingBaseUrl);
                 RestRequest request = new RestRequest("tracking/InsertStats?Stats=true", Method.POST);
                 request.RequestFormat = DataFormat.Json;
                 // Unlike SendAnalytics, ixneviaInfo must be non-null here; a null makes GetUID
