@@ -156,9 +156,9 @@ namespace AllaRel.DllVerification
 				}
                 catch(Exception ex)
 			    {
-				    // An exception for one file is logged but does not add it to failedFiles, so
-				    // the overall result can still be true.
+				    // An exception for one file is logged and counts as a failure.
 				    _logger.LogError($"{nameof(SignatureVerifier)} - {fileName} - {ex} ");
+				    failedFiles.Add(fileName);
                 }
             }
 
