@@ -4,7 +4,6 @@ using NetFwTypeLib;
 using IxneVia.Client.CommonUtils.Logging;
 using System.Collections.Generic;
 using System.Reflection;
-using Activator = System.Activator;
 
 namespace AllaRel
 {

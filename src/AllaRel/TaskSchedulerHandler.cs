@@ -1,6 +1,5 @@
 using Microsoft.Win32.TaskScheduler;
 using IxneVia.Client.BL.Utils;
-using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using System;
 using System.Reflection;

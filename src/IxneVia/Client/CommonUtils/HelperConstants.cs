@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace IxneVia.Client.CommonUtils
 {
 	public class HelperConstants

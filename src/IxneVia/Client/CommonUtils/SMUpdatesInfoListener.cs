@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using IxneVia.Client.CommonUtils.Logging;
 using Newtonsoft.Json;
 using System.Threading;
