@@ -71,7 +71,6 @@ namespace NetFwTypeLib
         int Protocol { get; set; }
         string LocalPorts { get; set; }
         string RemotePorts { get; set; }
-        string LocalAddresses { get; set; }
         string RemoteAddresses { get; set; }
         int Direction { get; set; }
         bool Enabled { get; set; }

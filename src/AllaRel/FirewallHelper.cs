@@ -77,11 +77,6 @@ namespace AllaRel
                     return false;
                 }
 
-                // The current profile read here is not used by the check below; only the named
-                // rules in the policy are scanned.
-                INetFwMgr firewallMgr = (INetFwMgr)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwMgr"));
-                var currentProfile = firewallMgr.LocalPolicy.CurrentProfile;
-
                 INetFwPolicy2 firewallPolicy = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
 
                 var rules = firewallPolicy.Rules;
@@ -245,7 +240,6 @@ namespace AllaRel
                 if (rule.Name.Equals(kIxneviaBrowserApplication, StringComparison.OrdinalIgnoreCase) &&
                     rule.ApplicationName.Equals(path, StringComparison.OrdinalIgnoreCase))
                 {
-                    var localAddress = rule.LocalAddresses;
                     rule.Enabled = true;
                     // Existing allow rules for this path are narrowed to the private profile; the
                     // blocking copies below cover the public profile.

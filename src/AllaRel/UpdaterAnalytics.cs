@@ -70,7 +70,6 @@ namespace AllaRel
                 if (!String.IsNullOrEmpty(MachineUniqueId))
                     request.AddParameter("MUID", MachineUniqueId);
 
-                IRestResponse response;
                 if (i_Extra != null && i_Extra.Count > 0)
                 {
                     JsonArray extraArr = new JsonArray();
@@ -88,11 +87,11 @@ namespace AllaRel
                 }
 
 
-                response = client.Execute(request);
+                IRestResponse response = client.Execute(request);
                 // Any status other than 200 is only logged; there is no retry.
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    s_Logger.LogErrorEx(String.Format("Error sending analytics: {0}", response.ErrorException), response?.ErrorException);
+                    s_Logger.LogErrorEx(String.Format("Error sending analytics: {0}", response.ErrorException), response.ErrorException);
                 }
             }
             catch (Exception e)
@@ -119,8 +118,7 @@ namespace AllaRel
                     Extra = extra ?? "",
                     Value = value ?? 1
                 });
-                IRestResponse response;
-                response = client.Execute(request);
+                IRestResponse response = client.Execute(request);
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
                     s_Logger.LogErrorEx(String.Format("Error sending analytics: {0}", response.ErrorException), response.ErrorException);

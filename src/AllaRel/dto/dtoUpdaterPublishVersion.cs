@@ -21,7 +21,7 @@ namespace AllaRel.dto
 			{
 				try
 				{
-					return new Version(Version.ToString());
+					return new Version(Version);
 				}
 				catch (Exception)
 				{

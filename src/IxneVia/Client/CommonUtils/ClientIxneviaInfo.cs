@@ -432,7 +432,7 @@ namespace IxneVia.Client.CommonUtils
 						return key.GetValue(exePth) != null;
 					}
 				}
-				catch (Exception ex)
+				catch
 				{
 					return false;
 				}

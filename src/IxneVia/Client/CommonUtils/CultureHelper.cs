@@ -44,7 +44,7 @@ namespace IxneVia.Client.CommonUtils
 		{
             try
             {
-                bool _t = "a".StartsWith("", false, CultureInfo.CurrentCulture);
+                "a".StartsWith("", false, CultureInfo.CurrentCulture);
             }
             catch
             {
