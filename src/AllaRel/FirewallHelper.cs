@@ -57,7 +57,7 @@ namespace AllaRel
         /// <summary>
         /// Used to check whether there is a Ixnevia browser rule.
         /// </summary>
-        public static bool HasRuleForeCurrentProcess()
+        public static bool HasRuleForCurrentProcess()
         {
             // The path is null when the process or its main module is unavailable; HasRule then
             // returns false.

@@ -367,13 +367,13 @@ namespace IxneVia.Client.CommonUtils
 		{
 			get
 			{
-				var channle = Channel;
-				if (string.IsNullOrEmpty(channle))
+				var channel = Channel;
+				if (string.IsNullOrEmpty(channel))
 				{
-					channle = ChannelLM;
+					channel = ChannelLM;
 				}
 
-				return channle == "Developers" || channle == "QA";
+				return channel == "Developers" || channel == "QA";
 			}
 		}
 

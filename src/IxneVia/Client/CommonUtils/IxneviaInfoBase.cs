@@ -236,7 +236,7 @@ namespace IxneVia.Client.CommonUtils
 					{
 						DirectoryInfo info = new DirectoryInfo(directory);
 						Version version = new Version(info.Name);
-						if (ValdiateVersionIsInstalled(InstallFolder, info.Name))
+						if (ValidateVersionIsInstalled(InstallFolder, info.Name))
 							_installedVersions.Add(version);
 					}
 					catch
@@ -249,14 +249,11 @@ namespace IxneVia.Client.CommonUtils
 			}
 		}
 
-		/// <summary>
-		/// The installFolder parameter is ignored; the InstallFolder property is read instead.
-		/// </summary>
-		private bool ValdiateVersionIsInstalled(string installFolder, string version)
+		private bool ValidateVersionIsInstalled(string installFolder, string version)
 		{
 			try
 			{
-				string[] files = Directory.GetFiles(InstallFolder);
+				string[] files = Directory.GetFiles(installFolder);
 				foreach (string file in files)
 				{
 					if (file.ToLower().EndsWith("ixnevia.exe"))

@@ -70,7 +70,7 @@ namespace IxneVia.Client.CommonUtils
 					string content = null;
 					if (File.Exists(filePath))
 					{
-						for (var _ = 0; _ < 5; _++)
+						for (var attempt = 0; attempt < 5; attempt++)
 						{
 							try
 							{
