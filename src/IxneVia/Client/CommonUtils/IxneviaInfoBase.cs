@@ -278,7 +278,7 @@ namespace IxneVia.Client.CommonUtils
                     {
                         if (localKey == null)
                             return null;
-                        object value = localKey.GetValue("MUID");
+                        object value = localKey.GetValue(HelperConstants.k_MachineUniqueIdRegName);
                         if (value == null)
                             return null;
 
