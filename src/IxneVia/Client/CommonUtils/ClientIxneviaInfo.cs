@@ -428,8 +428,8 @@ namespace IxneVia.Client.CommonUtils
 						if (key == null)
 							return false;
 
-						string exePth = Process.GetCurrentProcess().MainModule.FileName;
-						return key.GetValue(exePth) != null;
+						string exePath = Process.GetCurrentProcess().MainModule.FileName;
+						return key.GetValue(exePath) != null;
 					}
 				}
 				catch
